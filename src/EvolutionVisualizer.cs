@@ -137,7 +137,7 @@ public class EvolutionVisualizer : MonoBehaviour
         // Each side loads its own Resources folder, so the two visualizers get separate asset
         // instances and stored state.
         ScriptableObject[] loadedAlgos = Array.Empty<ScriptableObject>();
-        if(loggerType == Logger.LoggerType.LEFT)
+        if(loggerType == Logger.LoggerType.Left)
             loadedAlgos = Resources.LoadAll<ScriptableObject>("EvolutionAlgorithmsLeft");
         else
             loadedAlgos = Resources.LoadAll<ScriptableObject>("EvolutionAlgorithmsRight");
