@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -1111,13 +1112,13 @@ public class EvolutionVisualizer : MonoBehaviour
     {
         // zjistí se text od uživatele a nastaví se na asset
         // + healthcheck pokud je correct input
-        raw = raw.Replace('.', ',');
         bool ok = true;
         object val = null;
         try
         {
+            // Both '.' and ',' are taken as the decimal separator, whatever the culture.
             if (fi.FieldType == typeof(float))
-                val = float.Parse(raw);
+                val = float.Parse(raw.Replace(',', '.'), CultureInfo.InvariantCulture);
             else if (fi.FieldType == typeof(int))
                 val = int.Parse(raw);
             else if (fi.FieldType == typeof(bool))

@@ -121,12 +121,13 @@ public class FitnessGraphWithGrid : MonoBehaviour
     {
         minF   = float.MaxValue;
         maxF   = float.MinValue;
-        // The last point is taken as the largest generation, so points must be added in increasing
-        // generation order.
-        maxGen = dataPoints[dataPoints.Count - 1].generation;
+        // Stepping back adds earlier generations after later ones, so the largest generation is
+        // searched for rather than taken from the last point.
+        maxGen = 0;
 
         foreach (var dp in dataPoints)
         {
+            maxGen = Mathf.Max(maxGen, dp.generation);
             minF = Mathf.Min(minF, Mathf.Min(dp.best, dp.average));
             maxF = Mathf.Max(maxF, Mathf.Max(dp.best, dp.average));
         }
