@@ -60,6 +60,7 @@ public static class Program
         var file = Make("File", menu.transform).AddComponent<MenuDropdownController>();
         var single = Make("SingleView", file.transform);
         var split = Make("SplitView", file.transform);
+        split.SetActive(false);
         var view = Make("View", menu.transform).AddComponent<MenuDropdownController>();
         var viewItems = Make("Items", view.transform);
         var resetCamera = MakeButton("ResetCamera", viewItems.transform, "Frame the surface (R)");
