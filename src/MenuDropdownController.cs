@@ -30,7 +30,8 @@ public class MenuDropdownController : MonoBehaviour, IPointerEnterHandler, IPoin
     public void SetDropdown(bool value)
     {
         // Chooses child 0 or child 1 as the dropdown; a missing child keeps the previous one. The
-        // chosen one starts hidden.
+        // previous one is closed first, and the chosen one starts hidden.
+        dropdown?.SetActive(false);
         int index = value ? 1 : 0;
         if (transform.childCount > index)
         {
