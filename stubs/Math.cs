@@ -82,7 +82,7 @@ namespace UnityEngine
             get
             {
                 float sx = Math.Clamp(2 * (q.W * q.X - q.Y * q.Z), -1f, 1f);
-                float ex = MathF.Asin(sx);
+                float ex = MathF.Abs(sx) > 0.9999f ? MathF.CopySign(MathF.PI / 2, sx) : MathF.Asin(sx);
                 float ey = MathF.Atan2(2 * (q.X * q.Z + q.W * q.Y), 1 - 2 * (q.X * q.X + q.Y * q.Y));
                 float ez = MathF.Atan2(2 * (q.X * q.Y + q.W * q.Z), 1 - 2 * (q.X * q.X + q.Z * q.Z));
                 static float Deg(float r) { float d = r * Mathf.Rad2Deg % 360f; return d < -0.0001f ? d + 360f : Math.Abs(d) < 0.0001f ? 0f : d; }
