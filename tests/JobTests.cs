@@ -34,7 +34,8 @@ public class JobTests : Scene
         Assert.Equal(2, Generation(side));
         Do($"click {side}/Prev", "key LeftArrow");
         Assert.Equal(0, Generation(side));
-        Do("key RightArrow");
+        Do("key C", "key RightArrow");
+        Assert.DoesNotContain("DE", Text(side + "Log/Content/Text"));   // replayed, not bred
         Assert.Equal(first, Text(side + "/Info"));
         Assert.Equal(firstList, ListTexts(side));
         Assert.Contains("RGBA(0, 1, 0, 1)", Show(side + "/GraphImage/Image"));
