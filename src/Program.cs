@@ -73,20 +73,16 @@ public static class Program
         left.plotter.comparisonCamera = left.camera;
         right.plotter.mainCamera = right.plotter.comparisonCamera = right.camera;
 
-        foreach (var s in new[] { left, right })
+        MenuItem("Import", single.transform, () => left.visualizer.OpenFileBrowser(true));
+        MenuItem("Export", single.transform, () => left.visualizer.OpenFileBrowser(false));
+        left.visualizer.resetButtonFromMenu = MakeButton("Reset", single.transform, "Start a new run");
+        foreach (var (s, side) in new[] { (left, "Left"), (right, "Right") })
         {
-            var prefix = s == left ? "" : "Right";
-            var parent = (s == left ? single : split).transform;
-            if (s == right)
-            {
-                MenuItem("LeftImport", split.transform, () => left.visualizer.OpenFileBrowser(true));
-                MenuItem("LeftExport", split.transform, () => left.visualizer.OpenFileBrowser(false));
-                MenuItem("LeftReset", split.transform, left.visualizer.ResetEvolution);
-            }
-            MenuItem(prefix + "Import", parent, () => s.visualizer.OpenFileBrowser(true));
-            MenuItem(prefix + "Export", parent, () => s.visualizer.OpenFileBrowser(false));
-            s.visualizer.resetButtonFromMenu = MakeButton(prefix + "Reset", parent, "Start a new run");
+            MenuItem(side + "Import", split.transform, () => s.visualizer.OpenFileBrowser(true));
+            MenuItem(side + "Export", split.transform, () => s.visualizer.OpenFileBrowser(false));
         }
+        MenuItem("LeftReset", split.transform, left.visualizer.ResetEvolution);
+        right.visualizer.resetButtonFromMenu = MakeButton("RightReset", split.transform, "Start a new run on the right");
         topView.onClick.AddListener(left.plotter.TeleportCameraTopDown);
         topView.onClick.AddListener(right.plotter.TeleportCameraTopDown);
 

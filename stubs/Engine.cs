@@ -144,8 +144,6 @@ namespace UnityEngine
         }
         public void SetFloat(string property, float value) => floats[property] = value;
         public void SetVector(string property, Vector4 value) => vectors[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var v) ? v : 0f;
-        public Vector4 GetVector(string property) => vectors.TryGetValue(property, out var v) ? v : default;
         public override string ToString() =>
             $"{shader?.name} color={color}" + string.Concat(floats.Select(f => $" {f.Key}={Player.Format(f.Value)}")) +
             string.Concat(vectors.Select(v => $" {v.Key}={v.Value}"));
@@ -218,7 +216,6 @@ namespace UnityEngine
         public float widthMultiplier = 1f;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
-        public Vector3 GetPosition(int index) => points[index];
         internal override string Describe() => $"{base.Describe()} width={Player.Format(widthMultiplier)} points={string.Join(" ", points)}";
     }
 
@@ -261,8 +258,6 @@ namespace UnityEngine
         }
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && x < width && y >= 0 && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
         public override string ToString() =>
             $"{width}x{height} " + string.Join(" ", pixels.GroupBy(p => p.ToString()).OrderByDescending(g => g.Count()).Select(g => $"{g.Key}:{g.Count()}"));

@@ -108,7 +108,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
         internal Component ShallowCopy() => (Component)MemberwiseClone();
 
