@@ -251,9 +251,8 @@ public class EvolutionVisualizer : MonoBehaviour
     void Update()
     {
         // Space = play/pause
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.Space) && !FileBrowser.IsOpen)
         {
-            // Space is not checked against the file browser, unlike C and F.
             if (autoplay == null) StartAutoplay();
             else StopAutoplay();
         }
@@ -562,6 +561,8 @@ public class EvolutionVisualizer : MonoBehaviour
 
         currentGen = 0;
         nextId = 0;
+        if (GetSelectedAlgorithm() is ParticleSwarmOptimization pso)
+            pso.ForceClearState(loggerType);
 
         InitializeGeneration();
         DisplayCurrentGeneration();
@@ -910,11 +911,15 @@ public class EvolutionVisualizer : MonoBehaviour
     // -----------------------------------
     Dictionary<int, Individual> BuildIdLookup() 
     {
-        // An id may appear in several generations; the first, oldest occurrence is the one shown.
-        return generations
+        // An id may appear in several generations; its occurrence in the current generation is the
+        // one shown, and the oldest one for ids not in it (a lineage's ancestors).
+        var lookup = generations
             .SelectMany(genList => genList)
             .GroupBy(ind => ind.Id)
             .ToDictionary(g => g.Key, g => g.First());
+        foreach (var ind in generations[currentGen])
+            lookup[ind.Id] = ind;
+        return lookup;
     }
 
     // ---------------------------------------

@@ -28,9 +28,6 @@ public class ParticleSwarmOptimization : ScriptableObject, IEvolutionAlgorithm
         var bestGlobal = pop[0];
         foreach (var ind in pop)
         {
-            // isBetter compares against the running global best rather than the particle's own
-            // stored best, so a personal best only updates when the particle also improves the
-            // current leader at that point in the scan.
             bool isBetter = maximize ? ind.Fitness > bestGlobal.Fitness
                                      : ind.Fitness < bestGlobal.Fitness;
             if (isBetter) bestGlobal = ind;
@@ -41,7 +38,8 @@ public class ParticleSwarmOptimization : ScriptableObject, IEvolutionAlgorithm
                 personalBestPos[ind.Id] = ind.Pos;
                 personalBestFit[ind.Id] = ind.Fitness;
             }
-            else if (isBetter)
+            else if (maximize ? ind.Fitness > personalBestFit[ind.Id]
+                              : ind.Fitness < personalBestFit[ind.Id])
             {
                 personalBestPos[ind.Id] = ind.Pos;
                 personalBestFit[ind.Id] = ind.Fitness;
@@ -79,9 +77,8 @@ public class ParticleSwarmOptimization : ScriptableObject, IEvolutionAlgorithm
             // store new velocity
             velocities[ind.Id] = vNew;
 
-            // Children get Id -1 and record the old Id as parent; state is only reused if the
-            // caller maps them back onto the same Id.
-            newPop.Add(new EvolutionVisualizer.Individual(-1, posNew, fNew, ind.Generation + 1, ind.Id, -1));
+            // Each particle keeps its Id, so its velocity and personal best carry on.
+            newPop.Add(new EvolutionVisualizer.Individual(ind.Id, posNew, fNew, ind.Generation + 1, ind.Id, -1));
         }
 
         return newPop;

@@ -44,6 +44,8 @@ public class JobTests : Scene
     [Fact]
     public void Autoplay_StartsPausesAndFollowsTheSpeedSlider()
     {
+        Do("click Left/Export", "key Space", "wait 3", "cancel");   // the dialog takes the key
+        Assert.Equal(0, Generation());
         Do("set Left/Speed 0.3");
         Assert.Equal("30% (1.4s)", Text("Left/SpeedLabel"));
         Do("set Left/Speed 0.5", "click Left/Start", "wait 2.1");

@@ -106,6 +106,32 @@ public class RuleTests : Scene
     }
 
     [Fact]
+    public void ParticleSwarm_CarriesEachParticlesVelocityAndPersonalBest()
+    {
+        Func<float, float, float> bowl = (x, y) => -(x * x + y * y);   // every move away from 0 improves
+        var pso = ScriptableObject.CreateInstance<ParticleSwarmOptimization>();
+        var first = pso.ComputeNextGeneration(new List<Individual> { new Individual(5, Vector2.zero, 0f, 0) },
+            bowl, -1000f, 1000f, 1, 1f, false, Logger.LoggerType.Left);
+        var second = pso.ComputeNextGeneration(first, bowl, -1000f, 1000f, 1, 1f, false, Logger.LoggerType.Left);
+        Assert.Equal((5, 5), (first[0].Id, second[0].Id));
+        Vector2 move = second[0].Pos - first[0].Pos;
+        Assert.Equal(0.729f * first[0].Pos.x, move.x, 4);
+        Assert.Equal(0.729f * first[0].Pos.y, move.y, 4);
+    }
+
+    [Fact]
+    public void ParticleSwarm_ANewRunForgetsTheLastRunsVelocities()
+    {
+        Do("set Left/MutationRange 0", "set Left/Algorithm 3", "set Left/Function 2",
+           "key RightArrow", "key RightArrow", "key RightArrow", "set Left/Function 0");
+        string[] before = ListTexts();
+        string best = before.OrderBy(t => float.Parse(t.Split("fit:")[1])).First();
+        Do("key RightArrow");
+        Assert.NotEqual(before, ListTexts());   // rows show generation 1's places
+        Assert.Equal(best.Split("fit:")[0], ListTexts().First(t => t.StartsWith(best.Split(' ')[0] + " ")).Split("fit:")[0]);
+    }
+
+    [Fact]
     public void Soma_CarriesTheLeaderAndFillsWithNewcomers()
     {
         var pop = Population(5);
