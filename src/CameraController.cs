@@ -28,6 +28,8 @@ public class CameraController : MonoBehaviour
     {
         _cam = GetComponent<Camera>();
         currentMargin = marginSingle;
+        // Set here, not in Start, so a FocusOnBounds that runs before Start keeps its scaled speed.
+        translationSpeed = baseTranslationSpeed;
     }
 
     /// <summary>
@@ -43,7 +45,6 @@ public class CameraController : MonoBehaviour
         var angles = transform.eulerAngles;
         x = angles.y;
         y = angles.x;
-        translationSpeed = baseTranslationSpeed;
     }
 
     void Update()

@@ -34,7 +34,8 @@ public class EvolutionUIDriver : MonoBehaviour
 
     #region UI Setup
     /// <summary>
-    /// Options are replaced at startup, so any entries set in the Inspector are discarded.
+    /// Options are replaced at startup, so any entries set in the Inspector are discarded; the
+    /// captions are refreshed here, as SyncUI setting an unchanged value does not refresh them.
     /// </summary>
     private void PopulateDropdowns()
     {
@@ -45,6 +46,8 @@ public class EvolutionUIDriver : MonoBehaviour
         terminationDropdown.options.Clear();
         terminationDropdown.options.Add(new TMP_Dropdown.OptionData("Max Generations"));
         terminationDropdown.options.Add(new TMP_Dropdown.OptionData("Fitness Threshold"));
+        optimizationDropdown.RefreshShownValue();
+        terminationDropdown.RefreshShownValue();
     }
 
     private void BindUIEvents()

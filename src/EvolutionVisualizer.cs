@@ -164,6 +164,7 @@ public class EvolutionVisualizer : MonoBehaviour
         // Filled from Resources in load order, so dropdown index and algorithmAssets index always
         // refer to the same asset.
         algorithmDropdown.value = 0;
+        algorithmDropdown.RefreshShownValue();
 
         Logger.Instance.Add(loggerType, $"[Awake] loaded {algorithmAssets.Count} algorithms from Resources", false);
     }
@@ -274,9 +275,11 @@ public class EvolutionVisualizer : MonoBehaviour
         }
 
         // Backspace = restart
-        // ne, když je otevřený browser
+        // ne, když je otevřený browser, nor while it deletes text in a focused input field
+        var selected = EventSystem.current.currentSelectedGameObject;
         if (Input.GetKeyDown(KeyCode.Backspace) &&
-            !EventSystem.current.IsPointerOverGameObject())
+            !EventSystem.current.IsPointerOverGameObject() &&
+            !(selected != null && selected.TryGetComponent(out TMP_InputField field) && field.isFocused))
         {
             ResetEvolution();
         }
@@ -664,7 +667,10 @@ public class EvolutionVisualizer : MonoBehaviour
     {
         if (!positionHistory.ContainsKey(id))
             positionHistory[id] = new List<Vector3>();
-        positionHistory[id].Add(pos);
+        // Every display comes here, replays included; a place already recorded is not added again,
+        // so a path keeps each place once, in the order the generations were first shown.
+        if (!positionHistory[id].Contains(pos))
+            positionHistory[id].Add(pos);
     }
 
     void ClearLinesAndMarkers()
@@ -808,7 +814,7 @@ public class EvolutionVisualizer : MonoBehaviour
         lr.SetPositions(points.ToArray());
         Color color = new Color(UnityEngine.Random.value,
             UnityEngine.Random.value, UnityEngine.Random.value, 1.0f);
-        // A new material per line is created and not destroyed with the line object.
+        // A new material per line, destroyed with the line object in DestroyIfExists.
         lr.material = new Material(Shader.Find("Unlit/Color"));
         lr.material.color = color;
     }
@@ -1000,6 +1006,9 @@ public class EvolutionVisualizer : MonoBehaviour
     {
         if (go)
         {
+            // Lines and cyan copies carry materials of their own, which go with them.
+            foreach (var r in go.GetComponentsInChildren<Renderer>())
+                Destroy(r.sharedMaterial);
             Destroy(go);
         }
     }

@@ -88,6 +88,8 @@ public class FitnessGraphWithGrid : MonoBehaviour
         {
             graphWidth  = w;
             graphHeight = h;
+            // The old texture is released, so resizing does not leave it behind.
+            if (graphTexture != null) Destroy(graphTexture);
             graphTexture  = new Texture2D(w, h, TextureFormat.RGBA32, false) {
                 filterMode = FilterMode.Point
             };

@@ -42,6 +42,7 @@ public class FunctionPlotter : MonoBehaviour
         functionDropdown.options.Add(new TMP_Dropdown.OptionData("Rastrigin"));
         functionDropdown.options.Add(new TMP_Dropdown.OptionData("Schwefel"));
         functionDropdown.value = 0;
+        functionDropdown.RefreshShownValue();
 
         meshGenerator = new MeshGenerator();
         SetFunctionParameters("Ackley");
@@ -131,6 +132,8 @@ public class FunctionPlotter : MonoBehaviour
         // The alpha slider value is passed on each rebuild, so a change in alpha regenerates the
         // whole mesh.
         Mesh mesh = meshGenerator.GenerateMesh(currentFunction, gridSize, domainMin, domainMax, horizontalScale, verticalScale, alphaSlider.value);
+        // The mesh it replaces was made here too, so it is released rather than left behind.
+        Destroy(meshFilter.mesh);
         meshFilter.mesh = mesh;
     }
     

@@ -73,10 +73,10 @@ public class MenuDropdownController : MonoBehaviour, IPointerEnterHandler, IPoin
         }
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
-        // Removed on disable and only re-added by Awake, so a re-enabled entry stays out of the
-        // shared list.
+        // Removed only when destroyed, since Awake does not run again to re-add a re-enabled
+        // entry; a disabled entry's dropdown is simply closed with the others.
         allDropdowns.Remove(this);
     }
 

@@ -32,6 +32,7 @@ public class MeshSlicer : MonoBehaviour
         // Option order must match the SliceAxis enum order, because the index is cast straight to
         // the enum.
         chooseAxisDropdown.value = (int)sliceAxis;
+        chooseAxisDropdown.RefreshShownValue();
     }
 
     void Start()
@@ -139,8 +140,9 @@ public class MeshSlicer : MonoBehaviour
         {
             case SliceAxis.X:
                 normal   = Vector3.right;
-                // Unit thickness along the normal axis; the other two axes span the bounds.
-                newScale = new Vector3(1f, size.y, size.z);
+                // Scale is in the plane's local axes: unit thickness along local up, which turns
+                // onto the normal; local x turns onto world y here, and local z onto world y for Z.
+                newScale = new Vector3(size.y, 1f, size.z);
                 break;
             case SliceAxis.Y:
                 normal   = Vector3.up;
@@ -148,7 +150,7 @@ public class MeshSlicer : MonoBehaviour
                 break;
             default:
                 normal   = Vector3.forward;
-                newScale = new Vector3(size.x, size.y, 1f);
+                newScale = new Vector3(size.x, 1f, size.y);
                 break;
         }
 

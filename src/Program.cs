@@ -130,12 +130,12 @@ public static class Program
         plane.AddComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent"));
         slicer.slicePlaneVisual = plane.transform;
         slicer.sliceSlider = MakeSlider("SliceSlider", root, 0f, 1f, 0.5f, false);
-        slicer.chooseAxisDropdown = Make("Axis", root).AddComponent<TMP_Dropdown>();
+        slicer.chooseAxisDropdown = MakeDropdown("Axis", root);
         MakeToggle("Slicing", root, false, slicer.OnSlicingToggleChanged, "Slice the surface");
 
         var vis = s.visualizer = Make("Visualizer", root).AddComponent<EvolutionVisualizer>();
         var plotter = s.plotter = Make("Plotter", root).AddComponent<FunctionPlotter>();
-        plotter.functionDropdown = Make("Function", root).AddComponent<TMP_Dropdown>();
+        plotter.functionDropdown = MakeDropdown("Function", root);
         plotter.resetCameraMenuButton = resetCamera;
         plotter.alphaSlider = MakeSlider("Alpha", root, 0f, 1f, 1f, false, plotter.OnAlphaChanged);
         plotter.sliderText = Text("AlphaLabel", root, "1.00");
@@ -169,7 +169,7 @@ public static class Program
         vis.speedSlider = MakeSlider("Speed", root, 0f, 1f, 0.5f, false);
         vis.speedSliderText = Text("SpeedLabel", root, "50% (1.0s)");
         vis.resetButton = MakeButton("Reset", root, "Start a new run (Backspace)");
-        vis.algorithmDropdown = Make("Algorithm", root).AddComponent<TMP_Dropdown>();
+        vis.algorithmDropdown = MakeDropdown("Algorithm", root);
         vis.infoText = Text("Info", root, "");
         vis.parametersContainer = Make("Parameters", root, true, 600, 40).GetComponent<RectTransform>();
         vis.parameterRowPrefab = prefabs.parameterRow;
@@ -184,8 +184,8 @@ public static class Program
 
         var driver = Make("Settings", root).AddComponent<EvolutionUIDriver>();
         driver.settings = vis;
-        driver.optimizationDropdown = Make("Optimization", root).AddComponent<TMP_Dropdown>();
-        driver.terminationDropdown = Make("Termination", root).AddComponent<TMP_Dropdown>();
+        driver.optimizationDropdown = MakeDropdown("Optimization", root);
+        driver.terminationDropdown = MakeDropdown("Termination", root);
         driver.populationSlider = MakeSlider("Population", root, 4f, 200f, 30f, true);
         driver.populationValueText = Text("PopulationLabel", root, "30");
         driver.mutationRangeSlider = MakeSlider("MutationRange", root, 0f, 50f, 10f, false);
@@ -248,6 +248,14 @@ public static class Program
         var b = Make(name, parent).AddComponent<Button>();
         if (tooltip != null) b.gameObject.AddComponent<TooltipTriggerUI>().tooltipText = tooltip;
         return b;
+    }
+
+    // A dropdown as the editor makes it: its caption shows the Inspector's first option until the script refreshes it.
+    static TMP_Dropdown MakeDropdown(string name, Transform parent)
+    {
+        var dropdown = Make(name, parent).AddComponent<TMP_Dropdown>();
+        dropdown.captionText = Text("Label", dropdown.transform, "Option A");
+        return dropdown;
     }
 
     static void MenuItem(string name, Transform parent, UnityAction onClick) => MakeButton(name, parent, null).onClick.AddListener(onClick);

@@ -40,9 +40,9 @@ public class SOMAAlgorithm : ScriptableObject, IEvolutionAlgorithm
             // trace along the path
             for (float t = stepSize; t <= pathLength; t += stepSize)
             {
-                // If ind sits exactly on the leader, normalized yields zero and every step
-                // evaluates the start point.
-                Vector2 dir = (leader.Pos - ind.Pos).normalized;
+                // The path is measured in leader distances, so t = 1 reaches the leader; if ind sits
+                // exactly on the leader, every step evaluates the start point.
+                Vector2 dir = leader.Pos - ind.Pos;
                 Vector2 p = ind.Pos + dir * t;
                 p.x = Mathf.Clamp(p.x, dmin, dmax);
                 p.y = Mathf.Clamp(p.y, dmin, dmax);

@@ -26,9 +26,11 @@ public class TooltipManager : MonoBehaviour
     {
         if (Instance != null)
         {
-            // A duplicate destroys its object but still creates its own tooltip below, before the
-            // destroy takes effect.
+            // A duplicate destroys its object and stops, so it creates no tooltip of its own; it is
+            // disabled so that no Update runs on it before the destroy takes effect.
             Destroy(gameObject);
+            enabled = false;
+            return;
         }
         else
         {

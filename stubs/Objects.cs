@@ -99,6 +99,8 @@ namespace UnityEngine
             }
             return default;
         }
+        public T[] GetComponentsInChildren<T>() =>
+            components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
     }
 
     public class Component : Object

@@ -36,10 +36,12 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        internal static GameObject hovered;
+        internal static GameObject hovered, selected;
         public static EventSystem current { get; private set; }
         void OnEnable() => current = this;
         public bool IsPointerOverGameObject() => hovered != null;
+        // A click selects the control it lands on, or nothing.
+        public GameObject currentSelectedGameObject => selected;
     }
 
     public class PointerEventData { public PointerEventData(EventSystem eventSystem) { } }
@@ -152,6 +154,7 @@ namespace TMPro
         public class DropdownEvent : UnityEvent<int> { }
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
+        public TMP_Text captionText;
         int current;
         public int value
         {
@@ -160,8 +163,14 @@ namespace TMPro
             {
                 if (value == current || options.Count == 0) return;
                 current = Mathf.Clamp(value, 0, options.Count - 1);
+                RefreshShownValue();
                 onValueChanged.Invoke(current);
             }
+        }
+        // The caption follows a changed value by itself; after the options change it waits for this call.
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = options.Count > 0 ? options[current].text : "";
         }
         internal override string Describe() =>
             $"value={current} options=[{string.Join(", ", options.Select((o, i) => i == current ? $"*{o.text}" : o.text))}]";
@@ -172,6 +181,8 @@ namespace TMPro
         public class SubmitEvent : UnityEvent<string> { }
         public string text = "";
         public SubmitEvent onEndEdit = new SubmitEvent();
+        // Typing goes to the field a click selected, until the edit ends or another click lands.
+        public bool isFocused => EventSystem.selected == gameObject;
         internal override string Describe() => $"text=\"{text}\"";
     }
 }

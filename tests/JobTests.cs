@@ -17,6 +17,7 @@ public class JobTests : Scene
         Assert.Equal(2601, Get<MeshFilter>(side + "/Surface").mesh.vertices.Length);
         Assert.Equal(30, Go(side + "/Individuals").transform.childCount);
         Assert.Equal(AssetNames, Get<TMP_Dropdown>(side + "/Algorithm").options.Select(o => o.text));
+        Assert.Equal(("DifferentialEvolution", "Ackley", "Minimize"), (Text(side + "/Algorithm"), Text(side + "/Function"), Text(side + "/Optimization")));
         Assert.Equal(new[] { "F", "CR" }, Enumerable.Range(0, 2).Select(i => Text($"{side}/Parameters/{i}/Label")));
         Assert.Equal(30, ListTexts(side).Length);
         Assert.Contains("RGBA(0.8, 0.8, 0.8, 1)", Show(side + "/GraphImage/Image"));
@@ -39,6 +40,8 @@ public class JobTests : Scene
         Assert.Equal(first, Text(side + "/Info"));
         Assert.Equal(firstList, ListTexts(side));
         Assert.Contains("RGBA(0, 1, 0, 1)", Show(side + "/GraphImage/Image"));
+        Do($"click {side}/List/0");   // shown twice, recorded once
+        Assert.Equal(1, Get<LineRenderer>("Traj_" + firstList[0].Split(' ')[0].Substring(3)).positionCount);
     }
 
     [Fact]
@@ -63,7 +66,9 @@ public class JobTests : Scene
         Assert.Equal((0, "ID:0"), (Generation(), ListTexts()[0].Split(' ')[0]));
         Do("key RightArrow", "hover File", "click File/SingleView/Reset", "leave File");
         Assert.Equal(0, Generation());
-        Do("key RightArrow", "key Backspace");
+        Do("key RightArrow", "click Left/Parameters/0/Input", "key Backspace");   // deletes text in the field
+        Assert.Equal(1, Generation());
+        Do("click Left/Next", "key Backspace");
         Assert.Equal(0, Generation());
     }
 
@@ -263,6 +268,8 @@ public class JobTests : Scene
         Assert.True(Go("Left/SlicePlane").activeSelf);
         Assert.Contains("_SlicePlaneNormal=(0, 1, 0, 0)", Show("Left/Surface"));
         Do("set Left/Axis 0", "set Left/SliceSlider -20");
+        var plane = Go("Left/SlicePlane").transform;
+        Assert.Equal(1f, Mathf.Abs((plane.rotation * plane.localScale).x), 3);   // thin along the normal
         var slider = Get<Slider>("Left/SliceSlider");
         Assert.Equal((-25f, -5f), (slider.minValue, slider.maxValue));
         Assert.Contains("_SlicePlaneDistance=-20 _SlicePlaneNormal=(1, 0, 0, 0)", Show("Left/Surface"));
@@ -274,7 +281,9 @@ public class JobTests : Scene
     [Fact]
     public void Transparency_RebuildsTheColoursWithThatAlpha()
     {
+        var before = Get<MeshFilter>("Left/Surface").mesh;
         Do("set Left/Alpha 0.4");
+        Assert.True(before == null);   // the replaced mesh is released
         Assert.Equal("0.40", Text("Left/AlphaLabel"));
         Assert.All(Get<MeshFilter>("Left/Surface").mesh.colors, c => Assert.Equal(0.4f, c.a));
     }

@@ -142,6 +142,9 @@ public class RuleTests : Scene
         for (int i = 1; i < 5; i++) Assert.True(next[i].Fitness >= pop.First(p => p.Id == next[i].Parent1).Fitness);
         Assert.Equal(8, next.Count);
         Assert.All(next.Skip(5), n => Assert.Equal((-1, -1), (n.Id, n.Parent1)));
+        Func<float, float, float> bowl = (x, y) => x * x + y * y;   // a path in leader distances reaches a far leader
+        var far = new List<Individual> { new Individual(0, Vector2.zero, 0f, 0), new Individual(1, new Vector2(400, 0), 160000f, 0) };
+        Assert.InRange(ScriptableObject.CreateInstance<SOMAAlgorithm>().ComputeNextGeneration(far, bowl, -500f, 500f, 2, 1f, false, Logger.LoggerType.Left)[1].Pos.x, -50f, 50f);
     }
 
     [Fact]
