@@ -559,6 +559,8 @@ public class EvolutionVisualizer : MonoBehaviour
         generations.Clear();
         generationData.Clear();
         positionHistory.Clear();
+        // A lineage filter names the old run's ids, so the new run's list starts unfiltered.
+        lineageFilterIds = null;
 
         fitnessGraph.Reset();
 

@@ -64,8 +64,8 @@ public class JobTests : Scene
     {
         Do("key RightArrow", "click Left/Reset");
         Assert.Equal((0, "ID:0"), (Generation(), ListTexts()[0].Split(' ')[0]));
-        Do("key RightArrow", "hover File", "click File/SingleView/Reset", "leave File");
-        Assert.Equal(0, Generation());
+        Do("key RightArrow", "click Left/List/0", "hover File", "click File/SingleView/Reset", "leave File");
+        Assert.Equal((0, 30), (Generation(), ListTexts().Length));   // the old run's lineage filter is gone
         Do("key RightArrow", "click Left/Parameters/0/Input", "key Backspace");   // deletes text in the field
         Assert.Equal(1, Generation());
         Do("click Left/Next", "key Backspace");
