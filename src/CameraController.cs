@@ -143,8 +143,8 @@ public class CameraController : MonoBehaviour
     {
         float maxSize = Mathf.Max(b.extents.x, b.extents.y, b.extents.z);
 
-        float bresenham = maxSize * 2.0f;
-        float distance = bresenham + 5f;
+        float fullSize = maxSize * 2.0f;
+        float distance = fullSize + 5f;
 
         Quaternion topDown = Quaternion.Euler(90f, 0f, 0f);
 

@@ -733,8 +733,8 @@ public class EvolutionVisualizer : MonoBehaviour
 
             // One parent object per call groups the cyan copies so SetIndividualHeight can rescale
             // them and ClearLinesAndMarkers can delete them together.
-            var parentTransform = new GameObject("LineageMarkers");
-            lineageMarkers.Add(parentTransform);
+            var markerParent = new GameObject("LineageMarkers");
+            lineageMarkers.Add(markerParent);
             foreach (var anid in lineageFilterIds)
             {
                 if (positionHistory.TryGetValue(anid, out var history) && history.Count > 0)
@@ -744,7 +744,7 @@ public class EvolutionVisualizer : MonoBehaviour
                         individualPrefab, 
                         latest, 
                         Quaternion.identity, 
-                        parentTransform.transform
+                        markerParent.transform
                     );
                     go.transform.localScale = Vector3.one * individualScale;
                     // Copies lose their collider so clicks pass through to the real individuals.
@@ -873,7 +873,7 @@ public class EvolutionVisualizer : MonoBehaviour
         RefreshListPanel();
     }
 
-    void ClearLog()
+    void ClearListPanel()
     {
         // Iterates backwards because destroying while counting forward would skip children if they
         // were removed immediately.
@@ -883,7 +883,7 @@ public class EvolutionVisualizer : MonoBehaviour
 
     void RefreshListPanel()
     {
-        ClearLog();
+        ClearListPanel();
 
         IEnumerable<int> idsToShow = GetIdsToShow();
         var idLookup = BuildIdLookup();

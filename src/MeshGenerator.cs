@@ -82,7 +82,7 @@ public class MeshGenerator
 
         // 여기서는 “함수 전체 범위(rawMinZ~rawMaxZ)”를
         // [0..1]로 매핑합니다.
-        float localiP = 1f / (domainMax - domainMin);
+        float invDomainSize = 1f / (domainMax - domainMin);
         float denZ = (rawMaxZ - rawMinZ) + 1e-6f;
         // ↑ 분모를 0으로 방지(모두 같은 값일 때)
 
@@ -92,12 +92,12 @@ public class MeshGenerator
             float y = domainMin + i * ((domainMax - domainMin) / gridSize);
             // Maps the domain to [-0.5,0.5] so the mesh is centred on the origin before horizontal
             // scaling.
-            float normalizedY = (y - domainMin) * localiP - 0.5f;
+            float normalizedY = (y - domainMin) * invDomainSize - 0.5f;
 
             for (int j = 0; j <= gridSize; j++)
             {
                 float x = domainMin + j * ((domainMax - domainMin) / gridSize);
-                float normalizedX = (x - domainMin) * localiP - 0.5f;
+                float normalizedX = (x - domainMin) * invDomainSize - 0.5f;
 
                 // zVals[idx] - rawMinZ
                 // → 함수 전체 최솟값을 0으로 옮김
