@@ -33,7 +33,7 @@ public class CameraController : MonoBehaviour
     }
 
     /// <summary>
-    // allow mode manager to set the margin appropriately
+    /// Lets the mode manager set the margin for single or split view.
     /// </summary>
     public void SetSplitMode(bool split)
     {

@@ -1,7 +1,6 @@
 using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UI;
-using static CameraModeManager;
 
 public class CameraModeManager : MonoBehaviour
 {

@@ -275,7 +275,8 @@ public class EvolutionVisualizer : MonoBehaviour
         }
 
         // Backspace = restart
-        // ne, když je otevřený browser, nor while it deletes text in a focused input field
+        // ne, když je otevřený browser
+        // Nor while a focused input field takes the key to delete text.
         var selected = EventSystem.current.currentSelectedGameObject;
         if (Input.GetKeyDown(KeyCode.Backspace) &&
             !EventSystem.current.IsPointerOverGameObject() &&

@@ -172,7 +172,7 @@ public class FunctionPlotter : MonoBehaviour
         comparisonCamera.focusFromTop(worldBounds);
     }
 
-    // -- Accessor methods (minimal, for helpers) --
+    // -- Accessor methods --
     public Func<float, float, float> GetCurrentFunction() => currentFunction;
     public float GetDomainMin() => domainMin;
     public float GetDomainMax() => domainMax;
